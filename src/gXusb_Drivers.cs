@@ -114,6 +114,9 @@ namespace ASCOM.RenlaBex
 
 	    const string CameraDriverDllName = "gXusb.dll";
 
+        // The lock that all users of one camera share (CameraHandler keeps one driver per camera)
+        public object CameraDriverLock = new object();
+
 		[DllImport("gXusb.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint="RegisterNotifyHWND")]
 		public static extern void RegisterNotifyHWND(UInt64 Handle, IntPtr HWND);
 		[DllImport("gXusb.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint="Initialize2")]
