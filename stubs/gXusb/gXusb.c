@@ -46,6 +46,7 @@ typedef struct
 } camera_t;
 
 static const char *ReadModes[] = { "Normal", "Low noise" };
+#define READ_MODES (int)(sizeof ReadModes / sizeof ReadModes[0])
 static listed_t List[MAX_CAMERAS];
 static camera_t Cameras[MAX_CAMERAS];
 
@@ -164,7 +165,7 @@ uint8_t GetIntegerParameter(uint64_t Handle, uint32_t Index, uint32_t *Value)
     case 1: *Value = CHIP_W; return 1;                         /* gipChipW */
     case 2: *Value = CHIP_D; return 1;                         /* gipChipD */
     case 5: case 6: *Value = MAX_BINNING; return 1;            /* gipMaxBinningX, Y */
-    case 7: *Value = 2; return 1;                              /* gipReadModes */
+    case 7: *Value = READ_MODES; return 1;                     /* gipReadModes */
     case 8: *Value = C->Info.Filters; return 1;                /* gipFilters */
     }
     return 0;
@@ -291,7 +292,7 @@ uint8_t EnumerateFilters2(uint64_t Handle, uint32_t Index, int String_HIGH, char
 
 uint8_t EnumerateReadModes(uint64_t Handle, int Index, int String_HIGH, char *String)
 {
-    if (!Get(Handle) || Index < 0 || Index >= 2) return 0;
+    if (!Get(Handle) || Index < 0 || Index >= READ_MODES) return 0;
     PutString(String, String_HIGH, ReadModes[Index]);
     return 1;
 }
@@ -299,7 +300,7 @@ uint8_t EnumerateReadModes(uint64_t Handle, int Index, int String_HIGH, char *St
 uint8_t SetReadMode(uint64_t Handle, int Mode)
 {
     camera_t *C = Get(Handle);
-    if (!C || Mode < 0 || Mode >= 2) return 0;
+    if (!C || Mode < 0 || Mode >= READ_MODES) return 0;
     C->ReadMode = Mode;
     return 1;
 }

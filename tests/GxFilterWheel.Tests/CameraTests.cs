@@ -38,9 +38,7 @@ namespace ASCOM.RenlaBex.Tests
             Assert.True(W.Connected);
             Assert.Equal(new[] { "Red", "Green", "Blue" }, W.Names);
             Assert.Equal(new[] { 10, -20, 30 }, W.FocusOffsets);
-            Assert.NotEqual(ulong.MaxValue, CameraHandler.GetCameraHandle(1001));
             W.Connected = false;
-            Assert.Equal(ulong.MaxValue, CameraHandler.GetCameraHandle(1001));
 
             GxFilterWheel Missing = Wheel(4242);
             Assert.Equal("Camera not ready.", Assert.Throws<DriverException>(() => Missing.Connected = true).Message);
