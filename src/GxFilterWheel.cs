@@ -216,10 +216,9 @@ namespace ASCOM.RenlaBex
             set
             {
                 if (!CameraConnected) throw new Exception("Camera not connect.");
-                // Out-of-range values are ignored without an error. For example, with 5 filters a
-                // value of 5 or more leaves the position unchanged.
-                if (value < 0) return;
-                if (value >= FilterCount) return;
+                // Out-of-range values throw and leave the position unchanged. For example, with 5
+                // filters a value of 5 or more is refused.
+                if ((value < 0) || (value >= FilterCount)) throw new InvalidValueException("Position", value.ToString(), "0 to " + ((int)FilterCount - 1));
                 // The position is stored and passed to the handler before the hardware move is
                 // issued.
                 FilterPosition = value;
@@ -316,6 +315,7 @@ namespace ASCOM.RenlaBex
             {
                 CameraId = CameraIdBack;
             }
+            F.Dispose();
             SaveSettings();
         }
 
@@ -341,6 +341,7 @@ namespace ASCOM.RenlaBex
 
         public void Dispose()
         {
+            SetCameraConnect(false);
         }
         #endregion
 
@@ -399,8 +400,6 @@ namespace ASCOM.RenlaBex
             {
                 // initialise the list we will eventually return
                 ArrayList SupportedActionsList = new ArrayList(1);
-
-                SupportedActionsList.Add("LineTime");
 
                 return SupportedActionsList;
             }

@@ -25,6 +25,13 @@ namespace ASCOM
         }
     }
 
+    public class InvalidValueException : DriverException
+    {
+        public InvalidValueException(string PropertyOrMethod, string Value, string Range) : base(PropertyOrMethod + ": " + Value + " is not a valid value, the range is " + Range + ".")
+        {
+        }
+    }
+
     public class MethodNotImplementedException : DriverException
     {
         public MethodNotImplementedException(string Method) : base(Method + " is not implemented in this driver.")

@@ -53,8 +53,8 @@ namespace ASCOM.RenlaBex.Tests
             W.Connected = true;
             W.Position = 2;
             Assert.Equal(2, W.Position);
-            W.Position = -1;
-            W.Position = 3;
+            Assert.Throws<InvalidValueException>(() => W.Position = -1);
+            Assert.Throws<InvalidValueException>(() => W.Position = 3);
             Assert.Equal(2, W.Position);
             W.Connected = false;
         }

@@ -75,7 +75,7 @@ namespace ASCOM.RenlaBex.Tests
             Assert.StartsWith(Description + "\n", W.DriverInfo);
             Assert.Matches(@"^\d+\.\d+$", W.DriverVersion);
             Assert.Equal(2, W.InterfaceVersion);
-            Assert.Equal(new object[] { "LineTime" }, W.SupportedActions.ToArray());
+            Assert.Empty(W.SupportedActions);
             Assert.Throws<MethodNotImplementedException>(() => W.Action("LineTime", ""));
             Assert.Throws<MethodNotImplementedException>(() => W.CommandBlind("x", false));
             Assert.Throws<MethodNotImplementedException>(() => W.CommandBool("x", false));
