@@ -77,10 +77,10 @@ namespace ASCOM.RenlaBex
             return FindId(Id, out Index);
         }
 
-        public static CDriverCCDandETH FindId(uint Id, out int result)
+        public static CDriverCCDandETH FindId(uint Id, out int Index)
         {
-            result = Cameras.FindIndex(Entry => Entry.Id == Id);
-            return result < 0 ? null : Cameras[result].Driver;
+            Index = Cameras.FindIndex(Entry => Entry.Id == Id);
+            return Index < 0 ? null : Cameras[Index].Driver;
         }
 
         public static void SetFilterWheel(uint Id, short Position)

@@ -68,11 +68,11 @@ namespace ASCOM.RenlaBex
             {
                 if (CameraConnected)
                 {
-                    byte Supported;
+                    byte StillConnected;
                     // A zero return means the query itself failed, and a zero value means the
                     // camera reports itself as not connected. Either one drops the connection, so
                     // this getter returns false from then on.
-                    if ((Driver._GetBooleanParameter(CameraHandle, Drivers.gbpConnected, out Supported) == 0) || (Supported == 0))
+                    if ((Driver._GetBooleanParameter(CameraHandle, Drivers.gbpConnected, out StillConnected) == 0) || (StillConnected == 0))
                     {
                         SetCameraConnect(false);
                         // The getter only records the message here and does not throw.

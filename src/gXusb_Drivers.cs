@@ -177,7 +177,7 @@ namespace ASCOM.RenlaBex
 		/// to the gipFilters count minus 1.
 		/// </summary>
 		[DllImport("gXusb.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint="EnumerateFilters2", CharSet=CharSet.Ansi)]
-		public static extern byte EnumerateFilters2(UInt64 Handle, UInt32 Index, int String_HIGH, StringBuilder String, out UInt32 Color, out int Offest);
+		public static extern byte EnumerateFilters2(UInt64 Handle, UInt32 Index, int String_HIGH, StringBuilder String, out UInt32 Color, out int Offset);
 		[DllImport("gXusb.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint="EnumerateReadModes", CharSet=CharSet.Ansi)]
 		public static extern byte EnumerateReadModes(UInt64 Handle, int Index, int String_HIGH, StringBuilder String);
 		[DllImport("gXusb.dll", CallingConvention = CallingConvention.Cdecl, EntryPoint="SetReadMode")]
@@ -235,7 +235,7 @@ namespace ASCOM.RenlaBex
         /// </summary>
         virtual public byte _ReadImage(UInt64 Handle, UInt32 BufferLen, UInt16[] BufferAdr) { return 0; }
         virtual public byte _GetImageExposure(UInt64 Handle, double ExpTime, byte UseShutter, Int32 x, Int32 y, Int32 w, Int32 d, UInt32 BufferLen, UInt16[] BufferAdr) { return GetImageExposure(Handle, ExpTime, UseShutter, x, y, w, d, BufferLen, BufferAdr); }
-		virtual public byte _EnumerateFilters2(UInt64 Handle, UInt32 Index, int String_HIGH, StringBuilder String, out UInt32 Color, out int Offest) { return EnumerateFilters2(Handle, Index, String_HIGH, String, out Color, out Offest); }
+		virtual public byte _EnumerateFilters2(UInt64 Handle, UInt32 Index, int String_HIGH, StringBuilder String, out UInt32 Color, out int Offset) { return EnumerateFilters2(Handle, Index, String_HIGH, String, out Color, out Offset); }
 		virtual public byte _EnumerateReadModes(UInt64 Handle, int Index, int String_HIGH, StringBuilder String) { return EnumerateReadModes(Handle, Index, String_HIGH, String); }
 		virtual public byte _SetReadMode(UInt64 Handle, int Mode) { return SetReadMode(Handle, Mode); }
 		virtual public byte _SetBinning(UInt64 Handle, UInt32 x, UInt32 y) { return SetBinning(Handle, x, y); }
