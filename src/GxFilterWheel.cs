@@ -163,8 +163,6 @@ namespace ASCOM.RenlaBex
 
         private void OnCameraConnected()
         {
-            FilterCount = 0;
-
             int focusOffset;
             System.Text.StringBuilder sbFilterName = new System.Text.StringBuilder(256);
             uint color;
@@ -245,9 +243,7 @@ namespace ASCOM.RenlaBex
                 // empty.
                 if (FilterOffsets == null)
                 {
-                    int[] a = new int[1];
-                    a[0] = 0;
-                    return a;
+                    return new int[] { 0 };
                 }
                 else
                 {
@@ -264,9 +260,7 @@ namespace ASCOM.RenlaBex
                 // length.
                 if (FilterNames == null)
                 {
-                    string[] a = new string[1];
-                    a[0] = "<no filters>";
-                    return a;
+                    return new string[] { "<no filters>" };
                 }
                 else
                 {
@@ -373,8 +367,7 @@ namespace ASCOM.RenlaBex
                 Version version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
                 // Invariant culture keeps "." as the separator in every locale, so version 1.4.x
                 // becomes "1.4".
-                string driverVersion = String.Format(CultureInfo.InvariantCulture, "{0}.{1}", version.Major, version.Minor);
-                return driverVersion;
+                return String.Format(CultureInfo.InvariantCulture, "{0}.{1}", version.Major, version.Minor);
             }
         }
 
@@ -398,10 +391,7 @@ namespace ASCOM.RenlaBex
         {
             get
             {
-                // initialise the list we will eventually return
-                ArrayList SupportedActionsList = new ArrayList(1);
-
-                return SupportedActionsList;
+                return new ArrayList();
             }
         }
         #endregion
